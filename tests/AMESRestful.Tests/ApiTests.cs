@@ -1,0 +1,93 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json;
+using Xunit;
+
+namespace AMESRestful.Tests;
+
+[Collection("site")]
+public class ApiTests(Site site)
+{
+    private static readonly string Wip = "W" + Guid.NewGuid().ToString("N")[..8].ToUpper();
+
+    // A production record in the form that the screens send: a JSON string in single quotes, with a trailing comma
+    private static string RecordA(string tag) =>
+        "'{\"TagName\":\"" + tag + "\",\"TagInfo\":[{\"UPLOAD_TYPE\":\"S\",\"LINE_DESC\":\"line1\",\"WIP_NO\":\"" + Wip
+        + "\",\"PLAN_QTY\":\"10\",\"SIDE\":\"T\",\"START_TIME\":\"2026-12-13 08:00:00\",\"STD_WORK_TIME\":\"30\",}]}'";
+
+    private static string RecordQ(string tag) =>
+        "'{\"TagName\":\"" + tag + "\",\"TagInfo\":[{\"LINE_DESC\":\"line1\",\"WIP_NO\":\"" + Wip
+        + "\",\"PN\":\"p1\",\"LOT\":\"l1\",\"SIDE\":\"T\",\"TOTAL_QTY\":\"10\",\"FAIL_QTY\":\"1\",}]}'";
+
+    private static void AssertRecordA(JsonElement answer)
+    {
+        string[] expected = ["LINE1_A", "S", "LINE1", Wip, "", "", "10", "T", "2026-12-13T08:00:00.0000000+08:00", "", "30", "AMES", "NODE1", "success"];
+        string[] names = ["TagName", "UPLOAD_TYPE", "LINE_DESC", "WIP_NO", "PN", "LOT", "PLAN_QTY", "SIDE", "START_TIME", "END_TIME", "STD_WORK_TIME", "ProjName", "NodeName", "output2"];
+        Assert.Equal(expected, names.Select(n => answer.GetProperty(n).GetString()));
+        Assert.True(answer.GetProperty("output1").GetBoolean());
+    }
+
+    [Fact]
+    public void Values_AnswersTheSampleValues()
+    {
+        Assert.Equal("[\"value1\",\"value2\"]", site.Http.GetStringAsync("api/values").Result);
+        Assert.Equal("\"value\"", site.Http.GetStringAsync("api/values/5").Result);
+    }
+
+    [Fact]
+    public void ProductionRecord_IsAnsweredUpperCasedAndLogged()
+    {
+        var (status, answer) = site.Post("api/MESInfo_A", RecordA("line1_a"));
+        Assert.Equal(HttpStatusCode.OK, status);
+        AssertRecordA(answer);
+        Assert.Contains(Site.Log("A"), line => line.Contains("\"WIP_NO\":\"" + Wip + "\""));
+    }
+
+    [Fact]
+    public void ProductionRecordAsObject_IsAnsweredOnlyUnderJson()
+    {
+        var (status, answer) = site.Post("api/MESInfo_A/JSON", RecordA("LINE1_A").Trim('\'').Replace(",}", "}"));
+        Assert.Equal(HttpStatusCode.OK, status);
+        AssertRecordA(answer);
+
+        (status, answer) = site.Post("api/MESInfo_A/XML", "{\"TagName\":\"LINE1_A\"}");
+        Assert.Equal(HttpStatusCode.BadGateway, status);
+        Assert.Equal("fail", answer.GetProperty("output2").GetString());
+    }
+
+    [Fact]
+    public void QualityRecord_AnswersItsSevenFields()
+    {
+        var (status, answer) = site.Post("api/MESInfo_Q", RecordQ("LINE1_Q"));
+        Assert.Equal(HttpStatusCode.OK, status);
+        string[] names = ["LINE_DESC", "WIP_NO", "PN", "LOT", "SIDE", "TOTAL_QTY", "FAIL_QTY", "output2"];
+        Assert.Equal(["LINE1", Wip, "P1", "L1", "T", "10", "1", "success"], names.Select(n => answer.GetProperty(n).GetString()));
+        Assert.Contains(Site.Log("Q"), line => line.Contains(Wip));
+    }
+
+    [Fact]
+    public void ErrorCode_AnswersTagAndCodeAndIsLogged()
+    {
+        var (status, answer) = site.Post("api/ErrorCode", "'{\"TagName\":\"LINE1_E\",\"TagInfo\":[{\"ERR_CODE\":\"" + Wip + "\",}]}'");
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Equal(["LINE1_E", Wip, "success"], new[] { "TagName", "ERR_CODE", "output2" }.Select(n => answer.GetProperty(n).GetString()));
+        Assert.Contains(Site.Log("E"), line => line.Contains(Wip));
+    }
+
+    [Fact]
+    public void QueuedRecords_ReachTheScadaServer()
+    {
+        site.Post("api/MESInfo_A", RecordA("SCADA_A"));
+        site.Post("api/MESInfo_Q", RecordQ("SCADA_Q"));
+        var scada = new HttpClient();
+        scada.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("scada:scada123")));
+        Dictionary<string, string> tags = [];
+        for (var until = DateTime.Now.AddSeconds(30); DateTime.Now < until && !(tags.GetValueOrDefault("SCADA_Q(1)") == Wip); Thread.Sleep(200))
+        {
+            tags = JsonSerializer.Deserialize<Dictionary<string, string>>(scada.GetStringAsync("http://127.0.0.1:5082/SetTagValue/AMES").Result);
+        }
+        Assert.Equal(["S", "LINE1", Wip, "", "", "10", "T", "2026-12-13T08:00:00.0000000+08:00", "", "30"], Enumerable.Range(0, 10).Select(i => tags.GetValueOrDefault($"SCADA_A({i})")));
+        Assert.Equal(["LINE1", Wip, "P1", "L1", "T", "10", "1"], Enumerable.Range(0, 7).Select(i => tags.GetValueOrDefault($"SCADA_Q({i})")));
+    }
+}
