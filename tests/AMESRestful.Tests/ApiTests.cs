@@ -1,6 +1,4 @@
 using System.Net;
-using System.Net.Http.Headers;
-using System.Text;
 using System.Text.Json;
 using Xunit;
 
@@ -75,19 +73,35 @@ public class ApiTests(Site site)
         Assert.Contains(Site.Log("E"), line => line.Contains(Wip));
     }
 
+    private static Dictionary<string, string> WaitForScada(string tag, string value)
+    {
+        var tags = Site.ScadaTags();
+        for (var until = DateTime.Now.AddSeconds(30); DateTime.Now < until && tags.GetValueOrDefault(tag) != value; Thread.Sleep(200))
+        {
+            tags = Site.ScadaTags();
+        }
+        return tags;
+    }
+
     [Fact]
     public void QueuedRecords_ReachTheScadaServer()
     {
         site.Post("api/MESInfo_A", RecordA("SCADA_A"));
         site.Post("api/MESInfo_Q", RecordQ("SCADA_Q"));
-        var scada = new HttpClient();
-        scada.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("scada:scada123")));
-        Dictionary<string, string> tags = [];
-        for (var until = DateTime.Now.AddSeconds(30); DateTime.Now < until && !(tags.GetValueOrDefault("SCADA_Q(1)") == Wip); Thread.Sleep(200))
-        {
-            tags = JsonSerializer.Deserialize<Dictionary<string, string>>(scada.GetStringAsync("http://127.0.0.1:5082/SetTagValue/AMES").Result);
-        }
+        var tags = WaitForScada("SCADA_Q(1)", Wip);
         Assert.Equal(["S", "LINE1", Wip, "", "", "10", "T", "2026-12-13T08:00:00.0000000+08:00", "", "30"], Enumerable.Range(0, 10).Select(i => tags.GetValueOrDefault($"SCADA_A({i})")));
         Assert.Equal(["LINE1", Wip, "P1", "L1", "T", "10", "1"], Enumerable.Range(0, 7).Select(i => tags.GetValueOrDefault($"SCADA_Q({i})")));
+    }
+
+    [Fact]
+    public void RefusedRecords_WaitInTheQueueUntilTheScadaServerIsBack()
+    {
+        site.WithoutScada(() =>
+        {
+            var first = site.Post("api/MESInfo_A", RecordA("WAIT1_A")).Item2.GetProperty("QueCount").GetInt32();
+            Thread.Sleep(1500);
+            Assert.Equal(first + 1, site.Post("api/MESInfo_A", RecordA("WAIT2_A")).Item2.GetProperty("QueCount").GetInt32());
+        });
+        Assert.Equal(Wip, WaitForScada("WAIT2_A(2)", Wip).GetValueOrDefault("WAIT1_A(2)"));
     }
 }

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using Xunit;
@@ -12,6 +13,7 @@ public class Site : IDisposable
     public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
     public readonly HttpClient Http = new() { BaseAddress = new Uri("http://127.0.0.1:5080/"), Timeout = TimeSpan.FromMinutes(2) };
     private readonly Process started;
+    private Process scada;
 
     public Site()
     {
@@ -43,8 +45,26 @@ public class Site : IDisposable
         return File.Exists(path) ? File.ReadAllLines(path) : [];
     }
 
+    // The tags that the SCADA stand-in holds for the project
+    public static Dictionary<string, string> ScadaTags()
+    {
+        var client = new HttpClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("scada:scada123")));
+        return JsonSerializer.Deserialize<Dictionary<string, string>>(client.GetStringAsync("http://127.0.0.1:5082/SetTagValue/AMES").Result);
+    }
+
+    // Stops the SCADA stand-in while the action runs, then starts it again
+    public void WithoutScada(Action action)
+    {
+        Process.Start("pkill", "-f ScadaStub.dll").WaitForExit();
+        action();
+        scada = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(Root, "run/stub/ScadaStub.dll"), "5082", "scada", "scada123"]) { RedirectStandardOutput = true });
+        scada.StandardOutput.ReadLine(); // it listens once it says so
+    }
+
     public void Dispose()
     {
+        scada?.Kill();
         started?.Kill(true);
     }
 }
