@@ -45,13 +45,14 @@ public class Site : IDisposable
         return File.Exists(path) ? File.ReadAllLines(path) : [];
     }
 
-    // The tags that the SCADA stand-in holds for the project
-    public static Dictionary<string, string> ScadaTags()
+    private static readonly HttpClient Scada = new()
     {
-        var client = new HttpClient();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("scada:scada123")));
-        return JsonSerializer.Deserialize<Dictionary<string, string>>(client.GetStringAsync("http://127.0.0.1:5082/SetTagValue/AMES").Result);
-    }
+        DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("scada:scada123"))) }
+    };
+
+    // The tags that the SCADA stand-in holds for the project
+    public static Dictionary<string, string> ScadaTags() =>
+        JsonSerializer.Deserialize<Dictionary<string, string>>(Scada.GetStringAsync("http://127.0.0.1:5082/SetTagValue/AMES").Result);
 
     // Stops the SCADA stand-in while the action runs, then starts it again
     public void WithoutScada(Action action)
