@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using System.IO;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using AMESRestful.Models;
@@ -37,7 +38,7 @@ namespace AMESRestful.Controllers
                 output2 = "success"
             };
 
-            string RawData = "{\"Tags\":[{\"Name\":\"" + TAGNAME + "(0)\",\"Value\":\"" + ERR_CODE + "\"}]}";
+            string RawData = "{\"Tags\":[{\"Name\":" + JsonConvert.ToString(TAGNAME + "(0)") + ",\"Value\":" + JsonConvert.ToString(ERR_CODE) + "}]}";
             cmTagValues.fnQuePush(RawData, TAGNAME + "(", new string[] { ERR_CODE }, 0);
             return Request.CreateResponse(HttpStatusCode.OK, msg);
         }

@@ -50,6 +50,7 @@ namespace AMESRestful.Controllers
 
             Analysis_elments Anly = new Analysis_elments();           
             Anly = fnTagAnalysis(jo);
+            if (Anly == null) return Request.CreateResponse(HttpStatusCode.BadRequest, new { output1 = false, output2 = "fail" });
 
             string ProjName = TagValues.TagValues_ini.ProjName;
             string NodeName = TagValues.TagValues_ini.NodeName;
@@ -85,7 +86,7 @@ namespace AMESRestful.Controllers
                 RawData = "{\"Tags\":[";
                 for (int i = 0; i < InputArray.Length; i++)
                 {
-                    RawData = RawData + "{\"Name\":\"" + Device + "(" + i.ToString() + ")\",\"Value\":\"" + InputArray[i] + "\"}";
+                    RawData = RawData + "{\"Name\":" + JsonConvert.ToString(Device + "(" + i.ToString() + ")") + ",\"Value\":" + JsonConvert.ToString(InputArray[i]) + "}";
                     if (i != InputArray.Length - 1)
                     {
                         RawData = RawData + ", ";
@@ -124,7 +125,8 @@ namespace AMESRestful.Controllers
                         {
                             if (value.ToString() != string.Empty)
                             {
-                                sr[i] = DateTime.Parse(value.ToString()).ToString("o") + "+08:00";
+                                DateTime time = value.Type == JTokenType.Date ? (DateTime)value : DateTime.Parse(value.ToString());
+                                sr[i] = time.ToString("o") + (time.Kind == DateTimeKind.Unspecified ? "+08:00" : "");
                             }
                             else
                             {
@@ -179,6 +181,7 @@ namespace AMESRestful.Controllers
 
                 Analysis_elments Anly = new Analysis_elments();
                 Anly = fnTagAnalysis(jo);
+                if (Anly == null) return Request.CreateResponse(HttpStatusCode.BadRequest, new { output1 = false, output2 = "fail" });
 
                 string ProjName = TagValues.TagValues_ini.ProjName;
                 string NodeName = TagValues.TagValues_ini.NodeName;
@@ -213,7 +216,7 @@ namespace AMESRestful.Controllers
                     output2 = "fail"
                 };
 
-                return Request.CreateResponse(HttpStatusCode.BadGateway, msg);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, msg);
             }
         }
 

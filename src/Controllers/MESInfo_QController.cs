@@ -102,7 +102,7 @@ namespace AMESRestful.Controllers
                 RawData = "{\"Tags\":[";
                 for (int i = 0; i < InputArray.Length; i++)
                 {
-                    RawData = RawData + "{\"Name\":\"" + Device + i.ToString() + ")\",\"Value\":\"" + InputArray[i] + "\"}";
+                    RawData = RawData + "{\"Name\":" + JsonConvert.ToString(Device + i.ToString() + ")") + ",\"Value\":" + JsonConvert.ToString(InputArray[i]) + "}";
                     if (i != InputArray.Length - 1)
                     {
                         RawData = RawData + ", ";

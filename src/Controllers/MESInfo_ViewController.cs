@@ -32,7 +32,7 @@ namespace AMESRestful.Controllers
         {
             //Initial view value
             ViewData["POST_MSG_Q"] = "";
-            ViewData["TagName_Q"] = TagName;
+            ViewData["TagName_Q"] = TagName == "" ? null : TagName;
 
             LINE_DESC = id;
             ViewData["LINE_DESC_Q"] = LINE_DESC;
@@ -98,7 +98,7 @@ namespace AMESRestful.Controllers
         {
 
             ViewData["POST_MSG_A"] = "";
-            ViewData["TagName_A"] = TagName;
+            ViewData["TagName_A"] = TagName == "" ? null : TagName;
 
             LINE_DESC = id;
             ViewData["LINE_DESC_A"] = LINE_DESC;
@@ -172,6 +172,7 @@ namespace AMESRestful.Controllers
         {
             ViewData["QD_CODE"] = QD_CODE;
             ViewData["LINE_DESC_E"] = id;
+            ViewData["TagName_E"] = TagName == "" ? null : TagName;
 
             string iniPath = AppDomain.CurrentDomain.BaseDirectory + "Setup.ini";
             CIniFile ini = new CIniFile(iniPath);
@@ -217,6 +218,7 @@ namespace AMESRestful.Controllers
         {
             ViewData["EE_CODE"] = EE_CODE;
             ViewData["LINE_DESC_EE"] = id;
+            ViewData["TagName_EE"] = TagName == "" ? null : TagName;
 
             ViewData["EE_CODE_TEMP"] = Equipment_code_temp;
 

@@ -40,6 +40,11 @@ public class ApiTests(Site site)
         Assert.Equal(HttpStatusCode.OK, status);
         AssertRecordA(answer);
         Assert.Contains(Site.Log("A"), line => line.Contains("\"WIP_NO\":\"" + Wip + "\""));
+
+        // A time with an offset or a zone keeps its instant and gets no second offset
+        (status, answer) = site.Post("api/MESInfo_A", RecordA("line1_a").Replace("08:00:00\"", "08:00:00+08:00\",\"END_TIME\":\"2026-12-13T00:00:00Z\""));
+        var midnight = DateTimeOffset.Parse("2026-12-13T00:00:00Z");
+        Assert.Equal([midnight, midnight], new[] { "START_TIME", "END_TIME" }.Select(n => DateTimeOffset.Parse(answer.GetProperty(n).GetString())));
     }
 
     [Fact]
@@ -50,7 +55,7 @@ public class ApiTests(Site site)
         AssertRecordA(answer);
 
         (status, answer) = site.Post("api/MESInfo_A/XML", "{\"TagName\":\"LINE1_A\"}");
-        Assert.Equal(HttpStatusCode.BadGateway, status);
+        Assert.Equal(HttpStatusCode.BadRequest, status);
         Assert.Equal("fail", answer.GetProperty("output2").GetString());
     }
 

@@ -21,8 +21,8 @@ public class ScreenTests(Site site)
     [Fact]
     public void QualityInput_ShowsTheTagAndTheAnswer_OrFormatErrorWithoutWipNo()
     {
-        var page = site.Get("MESInfo_View/Q_Input/line1?WIP_NO=W1&SIDE=T&TOTAL_QTY=10&FAIL_QTY=1");
-        Assert.Contains("value=\"LINE1_Q\" readonly", page);
+        var page = site.Get("MESInfo_View/Q_Input/line1?TagName=&WIP_NO=W1&SIDE=T&TOTAL_QTY=10&FAIL_QTY=1");
+        Assert.Contains("value=\"LINE1_Q\" disabled", page);
         Assert.Contains(Success, page);
 
         page = site.Get("MESInfo_View/Q_Input/line1?SIDE=T&TOTAL_QTY=10&FAIL_QTY=1");
@@ -33,17 +33,20 @@ public class ScreenTests(Site site)
     public void ProductionInput_ShowsTheTagAndTheAnswer()
     {
         var page = site.Get("MESInfo_View/A_Input/line2?UPLOAD_TYPE=S&WIP_NO=W1&PLAN_QTY=10&SIDE=T&STD_WORK_TIME=30");
-        Assert.Contains("value=\"LINE2_A\" readonly", page);
+        Assert.Contains("value=\"LINE2_A\" disabled", page);
         Assert.Contains("\"TagName\":\"LINE2_A\"", page);
         Assert.Contains(Success, page);
     }
 
     [Fact]
-    public void QualityDefect_ShowsTheTagAndTheAnswer()
+    public void QualityDefect_ShowsTheTagAndTheAnswer_OrSendsTheTagGiven()
     {
-        var page = site.Get("MESInfo_View/Quality_Defect/line1?QD_CODE=Q7");
-        Assert.Contains("value=\"LINE1_E\" readonly", page);
-        Assert.Contains("\"ERR_CODE\":\"Q7\"," + Success, page);
+        var page = site.Get("MESInfo_View/Quality_Defect/line1?TagName=&QD_CODE=Q7");
+        Assert.Contains("value=\"LINE1_E\" disabled", page);
+        Assert.Contains("\"TagName\":\"LINE1_E\",\"ERR_CODE\":\"Q7\"," + Success, page);
+
+        page = site.Get("MESInfo_View/Quality_Defect/line1?TagName=MY_E&QD_CODE=Q7");
+        Assert.Contains("\"TagName\":\"MY_E\",\"ERR_CODE\":\"Q7\"," + Success, page);
     }
 
     [Fact]
@@ -53,8 +56,8 @@ public class ScreenTests(Site site)
         Assert.Contains("\"TagName\":\"LINE2_E\",\"ERR_CODE\":\"E5\"," + Success, page);
         Assert.Contains("name=\"Equipment_code\" value=\"E5\"", page);
 
-        page = site.Get("MESInfo_View/Equipment_Error/line2?EE_CODE=E5&Equipment_code=E5");
-        Assert.Contains("\"ERR_CODE\":\"NO_ERR\"," + Success, page);
+        page = site.Get("MESInfo_View/Equipment_Error/line2?TagName=MY_EE&EE_CODE=E5&Equipment_code=E5");
+        Assert.Contains("\"TagName\":\"MY_EE\",\"ERR_CODE\":\"NO_ERR\"," + Success, page);
     }
 
     [Fact]
