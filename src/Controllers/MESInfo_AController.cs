@@ -41,15 +41,13 @@ namespace AMESRestful.Controllers
             }
 
             //Write csv
-            string fileLine = value;
-            fileLine = DateTime.Now.ToString() + " "  + cmTagValues.fnCleanInput(value);
+            string fileLine = DateTime.Now.ToString() + " " + cmTagValues.fnCleanInput(value);
             cmTagValues.fnMESDataRecodWrite(@"C:\Logs\AMESRestfulReceive_A.csv", fileLine.Trim().ToUpper());
             System.Console.Write(DateTime.Now.ToString() + " Data Record");
                  
             JObject jo = JObject.Parse(value.ToUpper().Trim());
 
-            Analysis_elments Anly = new Analysis_elments();           
-            Anly = fnTagAnalysis(jo);
+            Analysis_elments Anly = fnTagAnalysis(jo);
             if (Anly == null) return Request.CreateResponse(HttpStatusCode.BadRequest, new { output1 = false, output2 = "fail" });
 
             string ProjName = TagValues.TagValues_ini.ProjName;
@@ -82,8 +80,7 @@ namespace AMESRestful.Controllers
         {
             try
             {
-                string RawData = "";
-                RawData = "{\"Tags\":[";
+                string RawData = "{\"Tags\":[";
                 for (int i = 0; i < InputArray.Length; i++)
                 {
                     RawData = RawData + "{\"Name\":" + JsonConvert.ToString(Device + "(" + i.ToString() + ")") + ",\"Value\":" + JsonConvert.ToString(InputArray[i]) + "}";
@@ -117,8 +114,7 @@ namespace AMESRestful.Controllers
                 for (int i = 0; i < 10; i++)
                 {
                     Paramater = "TAGINFO[0]." + TagInfoMapping[i];
-                    JToken value = null;
-                    value = jo.SelectToken(Paramater);
+                    JToken value = jo.SelectToken(Paramater);
                     if (value != null)
                     {
                         if (i == 7 || i == 8)
@@ -172,15 +168,13 @@ namespace AMESRestful.Controllers
                 }
 
                 //Write csv
-                string fileLine = value.ToString();
-                fileLine = DateTime.Now.ToString() + " " + cmTagValues.fnCleanInput(value.ToString());
+                string fileLine = DateTime.Now.ToString() + " " + cmTagValues.fnCleanInput(value.ToString());
                 cmTagValues.fnMESDataRecodWrite(@"C:\Logs\AMESRestfulReceive_A.csv", fileLine.Trim().ToUpper());
                 System.Console.Write(DateTime.Now.ToString() + " Data Record");
 
                 JObject jo = JObject.Parse(value.ToString().ToUpper().Trim());
 
-                Analysis_elments Anly = new Analysis_elments();
-                Anly = fnTagAnalysis(jo);
+                Analysis_elments Anly = fnTagAnalysis(jo);
                 if (Anly == null) return Request.CreateResponse(HttpStatusCode.BadRequest, new { output1 = false, output2 = "fail" });
 
                 string ProjName = TagValues.TagValues_ini.ProjName;

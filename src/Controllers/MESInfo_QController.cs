@@ -43,12 +43,9 @@ namespace AMESRestful.Controllers
             }
 
             //Write csv
-            string fileLine = value;
-            fileLine = DateTime.Now.ToString() + " " + cmTagValues.fnCleanInput(value);
+            string fileLine = DateTime.Now.ToString() + " " + cmTagValues.fnCleanInput(value);
             cmTagValues.fnMESDataRecodWrite(@"C:\Logs\AMESRestfulReceive_Q.csv", fileLine.Trim().ToUpper());
             System.Console.Write(DateTime.Now.ToString() + " Data Record");
-
-            string controllerName = ControllerContext.RouteData.Values["controller"].ToString();
 
             JObject jo = JObject.Parse(value.ToUpper().Trim());
             string TAGNAME = jo["TAGNAME"].ToString() + "(";
@@ -63,8 +60,7 @@ namespace AMESRestful.Controllers
             for (int i = 0; i < 7; i++)
             {
                 Paramater = "TAGINFO[0]." + TagInfoMapping[i];
-                JToken value2 = null;
-                value2 = jo.SelectToken(Paramater);
+                JToken value2 = jo.SelectToken(Paramater);
 
                 if (value2 != null)
                 {
@@ -98,8 +94,7 @@ namespace AMESRestful.Controllers
         {
             try
             {
-                string RawData = "";
-                RawData = "{\"Tags\":[";
+                string RawData = "{\"Tags\":[";
                 for (int i = 0; i < InputArray.Length; i++)
                 {
                     RawData = RawData + "{\"Name\":" + JsonConvert.ToString(Device + i.ToString() + ")") + ",\"Value\":" + JsonConvert.ToString(InputArray[i]) + "}";
