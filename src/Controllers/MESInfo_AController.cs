@@ -31,10 +31,7 @@ namespace AMESRestful.Controllers
             cmTagValues = new TagValues();
 
             string pathName = @"C:\Logs";
-            if (Directory.Exists(pathName))
-            {
-            }
-            else
+            if (!Directory.Exists(pathName))
             {
                 Directory.CreateDirectory(pathName);
                 Console.WriteLine("The directory {0} was created.", pathName);
@@ -158,10 +155,7 @@ namespace AMESRestful.Controllers
                 cmTagValues = new TagValues();
 
                 string pathName = @"C:\Logs";
-                if (Directory.Exists(pathName))
-                {
-                }
-                else
+                if (!Directory.Exists(pathName))
                 {
                     Directory.CreateDirectory(pathName);
                     Console.WriteLine("The directory {0} was created.", pathName);
