@@ -108,7 +108,7 @@ namespace AMESRestful.Controllers
                 string Paramater = "";
                 string[] TagInfoMapping = new string[] {"UPLOAD_TYPE", "LINE_DESC", "WIP_NO", "PN", "LOT", "PLAN_QTY",
                     "SIDE", "START_TIME", "END_TIME", "STD_WORK_TIME" };
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < TagInfoMapping.Length; i++)
                 {
                     Paramater = "TAGINFO[0]." + TagInfoMapping[i];
                     JToken value = jo.SelectToken(Paramater);

@@ -54,7 +54,7 @@ namespace AMESRestful.Controllers
             string[] sr = new string[7];
             string Paramater = "";
             string[] TagInfoMapping = new string[] {"LINE_DESC", "WIP_NO", "PN", "LOT","SIDE", "TOTAL_QTY", "FAIL_QTY"}; 
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < TagInfoMapping.Length; i++)
             {
                 Paramater = "TAGINFO[0]." + TagInfoMapping[i];
                 JToken value2 = jo.SelectToken(Paramater);
