@@ -287,14 +287,7 @@ namespace AMESRestful.Controllers
 
             var response = client.Execute(req);
 
-            if (response.StatusCode.ToString() != "OK")
-            {
-                return response.Content.ToString();
-            }
-            else
-            {
-                return response.Content.ToString();
-            }
+            return response.Content;
         }
     }
 
