@@ -12,7 +12,7 @@ namespace AMESRestful.Controllers
 {
     public class ErrorCodeController : ApiController
     {
-        private static AMESRestful.Models.TagValues cmTagValues;
+        private static TagValues cmTagValues;
 
         // POST: api/ErrorCode
         public HttpResponseMessage Post([FromBody]string value)

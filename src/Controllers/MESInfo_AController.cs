@@ -13,7 +13,7 @@ namespace AMESRestful.Controllers
 {
     public class MESInfo_AController : ApiController
     {
-        private static AMESRestful.Models.TagValues cmTagValues;
+        private static TagValues cmTagValues;
 
         // GET: api/MESInfo_A
         public IEnumerable<string> Get()
@@ -40,7 +40,7 @@ namespace AMESRestful.Controllers
             //Write csv
             string fileLine = DateTime.Now.ToString() + " " + cmTagValues.fnCleanInput(value);
             cmTagValues.fnMESDataRecodWrite(@"C:\Logs\AMESRestfulReceive_A.csv", fileLine.Trim().ToUpper());
-            System.Console.Write(DateTime.Now.ToString() + " Data Record");
+            Console.Write(DateTime.Now.ToString() + " Data Record");
                  
             JObject jo = JObject.Parse(value.ToUpper().Trim());
 
@@ -164,7 +164,7 @@ namespace AMESRestful.Controllers
                 //Write csv
                 string fileLine = DateTime.Now.ToString() + " " + cmTagValues.fnCleanInput(value.ToString());
                 cmTagValues.fnMESDataRecodWrite(@"C:\Logs\AMESRestfulReceive_A.csv", fileLine.Trim().ToUpper());
-                System.Console.Write(DateTime.Now.ToString() + " Data Record");
+                Console.Write(DateTime.Now.ToString() + " Data Record");
 
                 JObject jo = JObject.Parse(value.ToString().ToUpper().Trim());
 

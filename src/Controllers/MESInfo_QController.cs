@@ -13,7 +13,7 @@ namespace AMESRestful.Controllers
 {
     public class MESInfo_QController : ApiController
     {
-        private static AMESRestful.Models.TagValues cmTagValues;
+        private static TagValues cmTagValues;
 
         // GET: api/MESInfo_Q
         public IEnumerable<string> Get()
@@ -42,7 +42,7 @@ namespace AMESRestful.Controllers
             //Write csv
             string fileLine = DateTime.Now.ToString() + " " + cmTagValues.fnCleanInput(value);
             cmTagValues.fnMESDataRecodWrite(@"C:\Logs\AMESRestfulReceive_Q.csv", fileLine.Trim().ToUpper());
-            System.Console.Write(DateTime.Now.ToString() + " Data Record");
+            Console.Write(DateTime.Now.ToString() + " Data Record");
 
             JObject jo = JObject.Parse(value.ToUpper().Trim());
             string TAGNAME = jo["TAGNAME"].ToString() + "(";
